@@ -90,40 +90,26 @@ namespace AspDotNetProjectFtp.Tests
 		[Fact]
 		public void UploadSendsCheckedFilesIntoTheirFolders()
 		{
-			string root = Path.Combine(_dir, "ftp");
-			using (new FtpServer(root))
-			{
-				MainWindow win = Open();
-				string project = MakeProject();
-				Load(win, project);
-				DialogCloser closer = Upload(win, "secret");
+			string project = MakeProject();
+			DialogCloser closer = UploadToOwnServer(project, "secret");
 
-				Assert.Equal("Sucessfully Uploaded 3 of 3 files!", closer.Closed[0]);
-				string site = Path.Combine(root, "site");
-				string projectDir = Path.GetDirectoryName(project);
-				foreach (string file in new string[] {"bin/WebApp.dll", "images/logo.gif", "Default.aspx"})
-				{
-					Assert.Equal(File.ReadAllBytes(Path.Combine(projectDir, file)), File.ReadAllBytes(Path.Combine(site, file)));
-				}
-				Assert.False(File.Exists(Path.Combine(site, "Default.aspx.cs")));
-				win.Close();
+			Assert.Equal("Sucessfully Uploaded 3 of 3 files!", closer.Closed[0]);
+			string site = Path.Combine(_dir, "ftp", "site");
+			string projectDir = Path.GetDirectoryName(project);
+			foreach (string file in new string[] {"bin/WebApp.dll", "images/logo.gif", "Default.aspx"})
+			{
+				Assert.Equal(File.ReadAllBytes(Path.Combine(projectDir, file)), File.ReadAllBytes(Path.Combine(site, file)));
 			}
+			Assert.False(File.Exists(Path.Combine(site, "Default.aspx.cs")));
 		}
 
 		[Fact]
 		public void WrongPasswordEndsInErrorAndUploadsNothing()
 		{
-			string root = Path.Combine(_dir, "ftp");
-			using (new FtpServer(root))
-			{
-				MainWindow win = Open();
-				Load(win, MakeProject());
-				DialogCloser closer = Upload(win, "wrong");
+			DialogCloser closer = UploadToOwnServer(MakeProject(), "wrong");
 
-				Assert.Equal("Error Connecting to FTP", closer.Closed[0]);
-				Assert.False(Directory.Exists(Path.Combine(root, "site")));
-				win.Close();
-			}
+			Assert.Equal("Error Connecting to FTP", closer.Closed[0]);
+			Assert.False(Directory.Exists(Path.Combine(_dir, "ftp", "site")));
 		}
 
 		[Fact]
@@ -260,6 +246,22 @@ namespace AspDotNetProjectFtp.Tests
 			using (DialogCloser closer = new DialogCloser())
 			{
 				Find<Button>(win, "_uploadButton").PerformClick();
+				return closer;
+			}
+		}
+
+		/// <summary>
+		/// Loads the project and uploads it as "user" to an FTP server of the test's own, serving
+		/// the folder ftp in the test's folder.
+		/// </summary>
+		private DialogCloser UploadToOwnServer(string project, string password)
+		{
+			using (new FtpServer(Path.Combine(_dir, "ftp")))
+			{
+				MainWindow win = Open();
+				Load(win, project);
+				DialogCloser closer = Upload(win, password);
+				win.Close();
 				return closer;
 			}
 		}
