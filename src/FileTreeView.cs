@@ -156,6 +156,8 @@ namespace AspDotNetProjectFtp
 				// receives the exception.
 				string projName = settingsNode.Attributes["AssemblyName"].Value;
 
+				// Cleared with the old tree, so a load that fails from here on leaves no project loaded.
+				_isProjectLoaded = false;
 				Nodes.Clear();
 				Nodes.Add(new TreeNode(projName));
 				_rootNode = Nodes[0];

@@ -532,6 +532,7 @@ namespace AspDotNetProjectFtp
 			// the public properties, so the fields above must be set before it opens.
 			UploadWindow window = new UploadWindow( this );
 			window.ShowDialog( this );
+			window.Dispose();
 		}
 
 		private void _projectBox_TextChanged(object sender, System.EventArgs e)
@@ -555,7 +556,39 @@ namespace AspDotNetProjectFtp
 			// Only the in-memory document changes here; the settings file is written by
 			// SaveXmlSettings, which runs when the window closes.
 			ftpNode.Attributes["username"].Value = userName;
-			ftpNode.Attributes["password"].Value = password;
+			ftpNode.Attributes["password"].Value = ProtectPassword( password );
+		}
+
+		// --------------------------------------------------------------------
+		// Passwords are kept in the settings file encrypted for the current user, in base 64.
+		private static string ProtectPassword( string password )
+		{
+			return System.Convert.ToBase64String(
+				System.Security.Cryptography.ProtectedData.Protect(
+					System.Text.Encoding.UTF8.GetBytes( password ), null,
+					System.Security.Cryptography.DataProtectionScope.CurrentUser ) );
+		}
+
+		// --------------------------------------------------------------------
+		// A password that does not decrypt, as in a settings file written before passwords were
+		// encrypted, is read as plain text.
+		private static string UnprotectPassword( string password )
+		{
+			try
+			{
+				return System.Text.Encoding.UTF8.GetString(
+					System.Security.Cryptography.ProtectedData.Unprotect(
+						System.Convert.FromBase64String( password ), null,
+						System.Security.Cryptography.DataProtectionScope.CurrentUser ) );
+			}
+			catch( System.FormatException )
+			{
+				return password;
+			}
+			catch( System.Security.Cryptography.CryptographicException )
+			{
+				return password;
+			}
 		}
 
 		// --------------------------------------------------------------------
@@ -697,7 +730,7 @@ namespace AspDotNetProjectFtp
 					new FtpHostItem(
 					  ftpList[t].Attributes[ "host" ].Value,
 					  ftpList[t].Attributes[ "username" ].Value,
-					  ftpList[t].Attributes[ "password" ].Value ) );
+					  UnprotectPassword( ftpList[t].Attributes[ "password" ].Value ) ) );
 			}
 			// Selecting the first host raises SelectedIndexChanged, which fills in the user name
 			// and password for that host.

@@ -31,6 +31,11 @@ namespace AspDotNetProjectFtp
 		/// </summary>
 		System.Threading.Thread _uploadThread;
 
+		/// <summary>
+		/// The FTP connection, closed by RunUpload however the upload ends
+		/// </summary>
+		EnterpriseDT.Net.Ftp.FTPClient _ftp;
+
 		Set _goodDirectories;
 		private System.Windows.Forms.ProgressBar _progressBar;
 
@@ -47,6 +52,42 @@ namespace AspDotNetProjectFtp
 			_goodDirectories = new Set();
 
 			_progressBar.Value = 0;
+		}
+
+		/// <summary>
+		/// Runs ExecuteUpload on the thread started in UploadWindow_Load, then disconnects, however
+		/// it ended: done, an early return or an abort when the window closes.
+		/// </summary>
+		private void RunUpload()
+		{
+			try
+			{
+				ExecuteUpload();
+			}
+			finally
+			{
+				//disconnect
+				if (_ftp != null)
+				{
+					_ftp.Quit();
+				}
+			}
+		}
+
+		/// <summary>
+		/// ExecuteUpload runs on its own thread, so it changes this window through here, on the
+		/// thread of the main window, which outlives this one. Once this window is disposed, the
+		/// changes are dropped.
+		/// </summary>
+		private void OnWindowThread(MethodInvoker change)
+		{
+			_mainWin.Invoke(new MethodInvoker(delegate
+			{
+				if (!IsDisposed)
+				{
+					change();
+				}
+			}));
 		}
 
 		/// <summary>
@@ -76,16 +117,16 @@ namespace AspDotNetProjectFtp
 				ftpSite = ftpSite.Substring(0, lastSlash);
 			}
 
-			ArrayList selectedFiles = _mainWin.ProjectTree.GetSelectedFiles();
+			ArrayList selectedFiles = (ArrayList)_mainWin.Invoke(new Func<ArrayList>(_mainWin.ProjectTree.GetSelectedFiles));
 
 			EnterpriseDT.Net.Ftp.FTPClient ftp;
 
 			try
 			{
-				_statusBar.Text = "Connecting...";
+				OnWindowThread(delegate { _statusBar.Text = "Connecting..."; });
 				// The port is always 21.
-				ftp = new EnterpriseDT.Net.Ftp.FTPClient(ftpSite, 21);
-				_statusBar.Text = "Connected, Logging in...";
+				_ftp = ftp = new EnterpriseDT.Net.Ftp.FTPClient(ftpSite, 21);
+				OnWindowThread(delegate { _statusBar.Text = "Connected, Logging in..."; });
 				ftp.Login(_mainWin.UserName, _mainWin.Password);
 				// Binary mode sends files unchanged. In passive mode the client opens the data
 				// connection.
@@ -94,7 +135,7 @@ namespace AspDotNetProjectFtp
 			}
 			catch (Exception e)
 			{
-				Errors.ShowError(this, e.Message, "Error Connecting to FTP");
+				OnWindowThread(delegate { Errors.ShowError(this, e.Message, "Error Connecting to FTP"); });
 				return;
 			}
 
@@ -104,28 +145,31 @@ namespace AspDotNetProjectFtp
 			{
 				try
 				{
-					_statusBar.Text = "Logged in, Changing Directory to " + _remoteFolder;
+					OnWindowThread(delegate { _statusBar.Text = "Logged in, Changing Directory to " + _remoteFolder; });
 					// The folder ends in '/', so all of it counts as the directory to create.
 					VerifyDirectoryStructure(_remoteFolder, ftp);
 					ftp.Chdir(_remoteFolder);
 				}
 				catch
 				{
-					Errors.ShowError(this, "Could not change directory to " + _remoteFolder, "Error Uploading Files");
+					OnWindowThread(delegate { Errors.ShowError(this, "Could not change directory to " + _remoteFolder, "Error Uploading Files"); });
 					return;
 				}
 			}
 
-			_statusBar.Text = "Logged in, uploading...";
+			OnWindowThread(delegate { _statusBar.Text = "Logged in, uploading..."; });
 
-			_statusLabel.Text = "Uploading...";
+			OnWindowThread(delegate { _statusLabel.Text = "Uploading..."; });
 
 			int count = selectedFiles.Count;
 			int uploadedCount=0;
-			_progressBar.Minimum = 0;
-			_progressBar.Maximum = count;
-			_progressBar.Value = 0;
-			_progressBar.Step = 1;
+			OnWindowThread(delegate
+			{
+				_progressBar.Minimum = 0;
+				_progressBar.Maximum = count;
+				_progressBar.Value = 0;
+				_progressBar.Step = 1;
+			});
 
 			// A failed file is reported and skipped. The bar still steps, so it reaches Maximum
 			// even when some uploads fail.
@@ -133,28 +177,26 @@ namespace AspDotNetProjectFtp
 			{
 				try
 				{
-					_statusBar.Text = "Uploading " + item.RelativePath + "...";
+					OnWindowThread(delegate { _statusBar.Text = "Uploading " + item.RelativePath + "..."; });
 
 					// Parent folders must exist before Put.
 					VerifyDirectoryStructure(item.RelativePath, ftp);
 
 					ftp.Put(item.FullPath, item.RelativePath);
-					_statusBar.Text = "Sucessfully uploaded " + item.RelativePath + "!";
+					OnWindowThread(delegate { _statusBar.Text = "Sucessfully uploaded " + item.RelativePath + "!"; });
 					uploadedCount++;
 				}
 				catch(Exception e)
 				{
-					_statusBar.Text = "Error Uploading " + item.RelativePath + " with error " + e.Message;
-					Errors.ShowError(this, "Error Uploading " + item.RelativePath + " with error " + e.Message, "Error uploading");
+					OnWindowThread(delegate { _statusBar.Text = "Error Uploading " + item.RelativePath + " with error " + e.Message; });
+					OnWindowThread(delegate { Errors.ShowError(this, "Error Uploading " + item.RelativePath + " with error " + e.Message, "Error uploading"); });
 				}
-				_progressBar.PerformStep();
+				OnWindowThread(new MethodInvoker(_progressBar.PerformStep));
 			}
 
-			//disconnect
-			ftp.Quit();
-			_statusBar.Text = "Sucessfully Uploaded " + uploadedCount.ToString() + " of " + count.ToString() + " files!";
-			_statusLabel.Text = "Success!";
-			_cancelButton.Text = "OK";
+			OnWindowThread(delegate { _statusBar.Text = "Sucessfully Uploaded " + uploadedCount.ToString() + " of " + count.ToString() + " files!"; });
+			OnWindowThread(delegate { _statusLabel.Text = "Success!"; });
+			OnWindowThread(delegate { _cancelButton.Text = "OK"; });
 		}
 
 		/// <summary>
@@ -272,6 +314,7 @@ namespace AspDotNetProjectFtp
 			this.Name = "UploadWindow";
 			this.Text = "Upload Status";
 			this.Load += new System.EventHandler(this.UploadWindow_Load);
+			this.Closed += new System.EventHandler(this.UploadWindow_Closed);
 			this.ResumeLayout(false);
 		}
 		#endregion
@@ -279,13 +322,19 @@ namespace AspDotNetProjectFtp
 		private void UploadWindow_Load(object sender, System.EventArgs e)
 		{
 			// The upload starts once the form loads, on its own thread.
-			_uploadThread = new Thread(new ThreadStart(ExecuteUpload));
+			_uploadThread = new Thread(new ThreadStart(RunUpload));
 			_uploadThread.Start();
+		}
+
+		private void UploadWindow_Closed(object sender, System.EventArgs e)
+		{
+			// Closing the window, by Cancel or its close box, stops the upload.
+			_uploadThread.Abort();
 		}
 
 		private void cancelButton_Click(object sender, System.EventArgs e)
 		{
-			// Abort stops the upload wherever it is, before ftp.Quit runs.
+			// Abort stops the upload wherever it is; RunUpload then disconnects.
 			_uploadThread.Abort();
 			Exit();
 		}

@@ -87,7 +87,9 @@ namespace AspDotNetProjectFtp
 			{
             SHFILEINFO shinfo = new SHFILEINFO();
             Win32.SHGetFileInfo(fileName, 0, ref shinfo, (uint)Marshal.SizeOf(shinfo), Win32.SHGFI_ICON | Win32.SHGFI_SMALLICON);
-            defaultIcon = Icon.FromHandle(shinfo.hIcon);
+            // The clone owns a copy of the shell's icon, so the shell's handle is destroyed here.
+            defaultIcon = (Icon)Icon.FromHandle(shinfo.hIcon).Clone();
+            Win32.DestroyIcon(shinfo.hIcon);
 			}
 			catch 
 			{

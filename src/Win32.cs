@@ -36,5 +36,8 @@ namespace AspDotNetProjectFtp
 			ref SHFILEINFO psfi					, 
 			uint cbSizeFileInfo					, 
 			uint uFlags); 
+
+		[DllImport("user32.dll")]
+		public static extern bool DestroyIcon(IntPtr hIcon);
 	}
 }

@@ -2,11 +2,14 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
+using Thread = System.Threading.Thread;
+using ThreadState = System.Threading.ThreadState;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -27,10 +30,13 @@ namespace AspDotNetProjectFtp.Tests
 			_dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			Directory.CreateDirectory(_dir);
 			Environment.CurrentDirectory = _dir;
+			// A control touched from a thread other than its own then throws, as under a debugger.
+			Control.CheckForIllegalCrossThreadCalls = true;
 		}
 
 		public void Dispose()
 		{
+			Control.CheckForIllegalCrossThreadCalls = false;
 			Environment.CurrentDirectory = _oldDir;
 			Directory.Delete(_dir, true);
 		}
@@ -113,6 +119,30 @@ namespace AspDotNetProjectFtp.Tests
 		}
 
 		[Fact]
+		public void ClosingTheUploadWindowStopsTheUpload()
+		{
+			MainWindow win = Open();
+			Load(win, MakeProject());
+			// A host that never answers keeps the upload connecting until the window is closed.
+			TcpListener host = new TcpListener(IPAddress.Loopback, 21);
+			host.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+			host.Start();
+			try
+			{
+				DialogCloser closer = Upload(win, "secret", true);
+				Thread upload = (Thread)typeof(UploadWindow).GetField("_uploadThread",
+					BindingFlags.Instance | BindingFlags.NonPublic).GetValue(closer.Forms[0]);
+				Assert.NotEqual((ThreadState)0,
+					upload.ThreadState & (ThreadState.AbortRequested | ThreadState.Aborted | ThreadState.Stopped));
+			}
+			finally
+			{
+				host.Stop();
+			}
+			win.Close();
+		}
+
+		[Fact]
 		public void ClosingRemembersProjectAndLogin()
 		{
 			MainWindow win = Open();
@@ -127,6 +157,7 @@ namespace AspDotNetProjectFtp.Tests
 			XmlNode host = settings.SelectSingleNode("//Project/FtpHost");
 			Assert.Equal(project, host.ParentNode.Attributes["path"].Value);
 			Assert.Equal("ftp://127.0.0.1/site/", host.Attributes["host"].Value);
+			Assert.NotEqual("secret", host.Attributes["password"].Value);
 
 			MainWindow next = Open();
 			ComboBox projects = Find<ComboBox>(next, "_projectBox");
@@ -238,13 +269,14 @@ namespace AspDotNetProjectFtp.Tests
 		/// <summary>
 		/// Fills in the host and login, clicks Upload and waits for the upload window's result.
 		/// </summary>
-		private static DialogCloser Upload(MainWindow win, string password)
+		private static DialogCloser Upload(MainWindow win, string password, bool closeAtOnce = false)
 		{
 			Find<ComboBox>(win, "_ftpBox").Text = "ftp://127.0.0.1/site/";
 			Find<TextBox>(win, "_userNameBox").Text = "user";
 			Find<TextBox>(win, "_passwordBox").Text = password;
 			using (DialogCloser closer = new DialogCloser())
 			{
+				closer.CloseAtOnce = closeAtOnce;
 				Find<Button>(win, "_uploadButton").PerformClick();
 				return closer;
 			}
@@ -323,6 +355,8 @@ namespace AspDotNetProjectFtp.Tests
 	{
 		public ArrayList Forms = new ArrayList();
 		public ArrayList Closed = new ArrayList();
+		/// <summary>Closes the upload window as soon as it opens, as its close box does.</summary>
+		public bool CloseAtOnce;
 		private Timer _timer = new Timer();
 		private DateTime _deadline = DateTime.Now.AddSeconds(60);
 
@@ -345,12 +379,12 @@ namespace AspDotNetProjectFtp.Tests
 				if (form is UploadWindow)
 				{
 					Button button = (Button)form.Controls.Find("_cancelButton", true)[0];
-					if (button.Text != "OK" && Closed.Count == 0 && !timedOut)
+					if (button.Text != "OK" && Closed.Count == 0 && !timedOut && !CloseAtOnce)
 					{
 						continue;
 					}
 					Closed.Add(form.Controls.Find("_statusBar", true)[0].Text);
-					form.BeginInvoke(new MethodInvoker(button.PerformClick));
+					form.BeginInvoke(CloseAtOnce ? new MethodInvoker(form.Close) : new MethodInvoker(button.PerformClick));
 				}
 				else
 				{
@@ -384,7 +418,7 @@ namespace AspDotNetProjectFtp.Tests
 			start.RedirectStandardError = true;
 			_process = Process.Start(start);
 			_process.BeginErrorReadLine();
-			for (DateTime deadline = DateTime.Now.AddSeconds(20); ; System.Threading.Thread.Sleep(100))
+			for (DateTime deadline = DateTime.Now.AddSeconds(20); ; Thread.Sleep(100))
 			{
 				try
 				{
