@@ -157,9 +157,12 @@ namespace AspDotNetProjectFtp
 				}
 			}
 
-			OnWindowThread(delegate { _statusBar.Text = "Logged in, uploading..."; });
+			OnWindowThread(delegate
+			{
+				_statusBar.Text = "Logged in, uploading...";
 
-			OnWindowThread(delegate { _statusLabel.Text = "Uploading..."; });
+				_statusLabel.Text = "Uploading...";
+			});
 
 			int count = selectedFiles.Count;
 			int uploadedCount=0;
@@ -188,15 +191,21 @@ namespace AspDotNetProjectFtp
 				}
 				catch(Exception e)
 				{
-					OnWindowThread(delegate { _statusBar.Text = "Error Uploading " + item.RelativePath + " with error " + e.Message; });
-					OnWindowThread(delegate { Errors.ShowError(this, "Error Uploading " + item.RelativePath + " with error " + e.Message, "Error uploading"); });
+					OnWindowThread(delegate
+					{
+						_statusBar.Text = "Error Uploading " + item.RelativePath + " with error " + e.Message;
+						Errors.ShowError(this, "Error Uploading " + item.RelativePath + " with error " + e.Message, "Error uploading");
+					});
 				}
 				OnWindowThread(new MethodInvoker(_progressBar.PerformStep));
 			}
 
-			OnWindowThread(delegate { _statusBar.Text = "Sucessfully Uploaded " + uploadedCount.ToString() + " of " + count.ToString() + " files!"; });
-			OnWindowThread(delegate { _statusLabel.Text = "Success!"; });
-			OnWindowThread(delegate { _cancelButton.Text = "OK"; });
+			OnWindowThread(delegate
+			{
+				_statusBar.Text = "Sucessfully Uploaded " + uploadedCount.ToString() + " of " + count.ToString() + " files!";
+				_statusLabel.Text = "Success!";
+				_cancelButton.Text = "OK";
+			});
 		}
 
 		/// <summary>
