@@ -76,7 +76,7 @@ namespace AspDotNetProjectFtp
 		private void AddNodesBelowToList( ref ArrayList list, TreeNode node )
 		{
 			// The root and folders are skipped. Recursion still descends below unchecked nodes.
-			TreeNodeInfo nodeInfo = ((TreeNodeInfo)node.Tag);
+			TreeNodeInfo nodeInfo = (TreeNodeInfo)node.Tag;
 			if ( nodeInfo != null && !nodeInfo.IsFolder && node.Checked )
 			{
 				list.Add( nodeInfo );
@@ -150,7 +150,6 @@ namespace AspDotNetProjectFtp
 				xmlDoc.XmlResolver = null;
 				xmlDoc.Load( fileName );
 
-				XmlNodeList myNodes = xmlDoc.GetElementsByTagName("Include");
 				XmlNode settingsNode = xmlDoc.SelectSingleNode("//Settings");
 				// Throws if there is no Settings element or no AssemblyName attribute. The caller
 				// receives the exception.

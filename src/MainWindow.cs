@@ -671,9 +671,8 @@ namespace AspDotNetProjectFtp
 		// --------------------------------------------------------------------
 		private void PopulateProjectBox()
 		{
-			string projectListPath = "//Project";
 			System.Xml.XmlNodeList projectList =
-				_xmlRoot.SelectNodes( projectListPath );
+				_xmlRoot.SelectNodes( "//Project" );
 
 			_projectBox.Items.Clear();
 			foreach( System.Xml.XmlNode projectNode in projectList )
@@ -709,9 +708,8 @@ namespace AspDotNetProjectFtp
 		// --------------------------------------------------------------------
 		private void PopulateFtpSettings( System.Xml.XmlNode projectNode )
 		{
-			string ftpListPath = "FtpHost";
 			System.Xml.XmlNodeList ftpList =
-				projectNode.SelectNodes( ftpListPath );
+				projectNode.SelectNodes( "FtpHost" );
 
 			_ftpBox.Items.Clear();
 			// The login boxes are cleared first, so a project with no saved hosts never shows the

@@ -227,8 +227,7 @@ namespace AspDotNetProjectFtp
 				return;  //This directory is known good, so don't check it again
 			}
 
-			string directoryToVerify = dir;
-			string[] directories = directoryToVerify.Split('/', '\\');
+			string[] directories = dir.Split('/', '\\');
 			string unixPath = "";
 			string windowsPath = "";
 

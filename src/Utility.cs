@@ -38,8 +38,7 @@ namespace AspDotNetProjectFtp
 			{
 				return "";
 			}
-			string fileType = fileName.Substring(ndxDot+1);
-			return fileType;
+			return fileName.Substring(ndxDot+1);
 		}
 
 		/// <summary>
@@ -55,9 +54,7 @@ namespace AspDotNetProjectFtp
 			if (lastSeparatorIndex < 0)
 				return "";
 			// Keeps the separator: "a/b/c.aspx" gives "a/b/", and "a\b.cs" gives "a\".
-			string dir = fileName.Substring(0, lastSeparatorIndex+1);
-			
-			return dir;
+			return fileName.Substring(0, lastSeparatorIndex+1);
 		}
 
 		/// <summary>
@@ -71,8 +68,7 @@ namespace AspDotNetProjectFtp
 			int lastSeparatorIndex = fullPath.LastIndexOfAny(seperators);
 			
 			// With no separator the index is -1, so the whole string is returned.
-			string fileName = fullPath.Substring(lastSeparatorIndex+1);
-			return fileName;
+			return fullPath.Substring(lastSeparatorIndex+1);
 		}
 
 		/// <summary>
