@@ -397,19 +397,17 @@ namespace AspDotNetProjectFtp
 			if( _selectDropDown.SelectedItem == null )
 				return;
 
-			// Matched against the exact item texts added in MainWindow_Load; renaming an item
-			// there without changing it here makes that choice do nothing.
 			switch( _selectDropDown.SelectedItem.ToString() )
 			{
-				case "All":
+				case SelectItems.All:
 					_projectTreeView.SelectAll();
 					break;
 
-				case "None":
+				case SelectItems.None:
 					_projectTreeView.SelectNone();
 					break;
 
-				case "Only Required Files":
+				case SelectItems.Required:
 					_projectTreeView.SelectRequired();
 					break;
 
@@ -423,9 +421,9 @@ namespace AspDotNetProjectFtp
 		/// </summary>
 		private void MainWindow_Load(object sender, System.EventArgs e)
 		{
-			_selectDropDown.Items.Add( "Only Required Files" );
-			_selectDropDown.Items.Add( "None" );
-			_selectDropDown.Items.Add( "All" );
+			_selectDropDown.Items.Add( SelectItems.Required );
+			_selectDropDown.Items.Add( SelectItems.None );
+			_selectDropDown.Items.Add( SelectItems.All );
 			// Setting the index raises SelectedIndexChanged, but with no project loaded the tree
 			// is still empty when that selection is applied.
 			_selectDropDown.SelectedIndex = 0;
@@ -509,7 +507,7 @@ namespace AspDotNetProjectFtp
 
 			// The check uses only the file name's type, so a renamed non-project file passes and
 			// fails later while the tree is populated.
-			if( Utility.GetFileType(fileName) != "csproj" )
+			if( Utility.GetFileType(fileName) != FileTypes.CsProj )
 				throw new System.Exception(
 					"Sorry, we only support projects of" +
 					" type csproj. No project was loaded.");			
@@ -614,7 +612,7 @@ namespace AspDotNetProjectFtp
 			if( projectNode == null )
 			{
 				projectNode = _xmlSettings.CreateNode(
-					System.Xml.XmlNodeType.Element, "Project", "" );
+					System.Xml.XmlNodeType.Element, SettingsTags.PROJECT, "" );
 				System.Xml.XmlAttribute pathAttribute =
 					_xmlSettings.CreateAttribute( "path" );
 
@@ -630,13 +628,13 @@ namespace AspDotNetProjectFtp
 			string ftpHost )
 		{
 			System.Xml.XmlNode ftpNode 
-				= FindNodeByAttribute( projectNode.SelectNodes( "FtpHost" ),
+				= FindNodeByAttribute( projectNode.SelectNodes( SettingsTags.FTP ),
 					"host", ftpHost );
 
 			if( ftpNode == null )
 			{
 				ftpNode = _xmlSettings.CreateNode(
-					System.Xml.XmlNodeType.Element, "FtpHost", "" );
+					System.Xml.XmlNodeType.Element, SettingsTags.FTP, "" );
 				System.Xml.XmlAttribute hostAttribute =
 					_xmlSettings.CreateAttribute( "host" );
 				System.Xml.XmlAttribute userAttribute =
@@ -709,7 +707,7 @@ namespace AspDotNetProjectFtp
 		private void PopulateFtpSettings( System.Xml.XmlNode projectNode )
 		{
 			System.Xml.XmlNodeList ftpList =
-				projectNode.SelectNodes( "FtpHost" );
+				projectNode.SelectNodes( SettingsTags.FTP );
 
 			_ftpBox.Items.Clear();
 			// The login boxes are cleared first, so a project with no saved hosts never shows the
