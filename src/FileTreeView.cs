@@ -188,8 +188,8 @@ namespace AspDotNetProjectFtp
 		{
 			SetCollection.Set outputDirs = new SetCollection.Set();
 			
-			XmlNodeList myNodes = xmlDoc.SelectNodes("//Config");
-			foreach( XmlNode cfgNode in myNodes )
+			XmlNodeList configNodes = xmlDoc.SelectNodes("//Config");
+			foreach( XmlNode cfgNode in configNodes )
 			{
 				// Every Config element must have an OutputPath attribute, or this throws.
 				outputDirs.Add( cfgNode.Attributes["OutputPath"].Value );
@@ -310,20 +310,20 @@ namespace AspDotNetProjectFtp
 		}
 
 		/// <summary>
-		/// Inserts c before the first sibling that is greater, so equal names keep their arrival
-		/// order. Existing children must have a non-null Tag.
+		/// Inserts childNode before the first sibling that is greater, so equal names keep their
+		/// arrival order. Existing children must have a non-null Tag.
 		/// </summary>
-		private void AddSortedNode( TreeNode p, TreeNode c )
+		private void AddSortedNode( TreeNode parentNode, TreeNode childNode )
 		{
-			for(int i=0; i<p.Nodes.Count; i++)
+			for(int i=0; i<parentNode.Nodes.Count; i++)
 			{
-				if (GreaterThan(p.Nodes[i], c))
+				if (GreaterThan(parentNode.Nodes[i], childNode))
 				{
-					p.Nodes.Insert(i, c);
+					parentNode.Nodes.Insert(i, childNode);
 					return;
 				}
 			}
-			p.Nodes.Add(c);
+			parentNode.Nodes.Add(childNode);
 		}
 		private TreeNode FindNode( TreeNode parentNode, string childName)
 		{
